@@ -1,6 +1,5 @@
 using System;
 using ZALRELIN.Common;
-using ZALRELIN.Utilities;
 using ZALRELIN.Device.Base;
 
 namespace ZALRELIN.Device.SDCard
@@ -221,8 +220,8 @@ namespace ZALRELIN.Device.SDCard
         }
 
         /// <summary>
-        /// Under the lock, the state ends as Loaded only if it was already Loaded before the call.
-        /// Otherwise it passes through Loading and ends as Idle, and the worker returns false.
+        /// Under the lock, the state passes through Loading, unless it was already Loaded, and ends
+        /// as Loaded; the worker returns true.
         /// </summary>
         private bool OnLoadWorker(AsyncTask task, object userState)
         {
@@ -236,6 +235,7 @@ namespace ZALRELIN.Device.SDCard
                 else
                 {
                     this.syncState = SyncState.Loading;
+                    isLoaded = true;
                 }
 
                 if (isLoaded)
@@ -458,6 +458,8 @@ namespace ZALRELIN.Device.SDCard
             this.MediaType = MediaTypeHelper.MediaTypeByExtension(extension);
             this.MimeType = MimeTypes.MimeTypeByExtension(extension);
             this.downloadId = media.Id;
+            this.FileValid = media.FileValid;
+            this.IsDeleted = media.IsDeleted;
             this.Record.Title = System.IO.UnixPath.GetFileNameWithoutExtension(media.FileName);
             // The local copy is named after the scan id with its extension removed. For example,
             // the id "x12.tmp" gives ScanSavePath\x12.
@@ -483,9 +485,9 @@ namespace ZALRELIN.Device.SDCard
         {
             while (this.downloadState != DownloadStateType.Failed)
             {
-                if (this.DownloadLocalType == DownloadStateType.Success && System.IO.File.Exists(Path))
+                if (this.DownloadLocalType == DownloadStateType.Success && System.IO.File.Exists(this.LocalPath))
                 {
-                    return System.IO.File.OpenRead(this.Path);
+                    return System.IO.File.OpenRead(this.LocalPath);
                 }
                 else
                 {

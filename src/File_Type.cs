@@ -1,9 +1,6 @@
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.SDCard.Properties;
 using ZALRELIN.Common;
 using ZALRELIN.Conversion;
-using ZALRELIN.VFS;
-using ZALRELIN.FilesystemImage;
 
 namespace ZALRELIN.Device.SDCard
 {

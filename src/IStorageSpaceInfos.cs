@@ -1,6 +1,6 @@
 using System;
 
-namespace ZALRELIN.Device.SDCard
+namespace ZALRELIN.Device
 {
     /// <summary>
     /// Each entry covers one storage medium by name.
@@ -12,5 +12,10 @@ namespace ZALRELIN.Device.SDCard
         IStorageSpaceInfo ExternalCard { get; } 
 
         event EventHandler MountedChanged;
+
+        /// <summary>
+        /// Reads the figures; the task is started.
+        /// </summary>
+        IAsyncTask Load(SyncCompletedHandler completed, object userState);
     }
 }

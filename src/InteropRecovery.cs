@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using ZALRELIN.Configuration;
-using ZALRELIN.Device.SD;
 
 namespace ZALRELIN.Device.SDCard
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZALRELIN.Common;
-using ZALRELIN.Utilities;
 using ZALRELIN.Device.Base;
 using System.IO;
 

@@ -10,7 +10,7 @@ namespace ZALRELIN.Device.SDCard
     /// <summary>
     /// 存储在本地的照片
     /// </summary>
-    internal class Photo : DataItem<Photo.PhotoRecord>, IPhoto
+    internal class Photo : DataItem<Photo.PhotoRecord>, IPhoto, IScanMedia
     {
         /// <summary>
         /// Owning folder; Open, Get and GetThumbnail reach the device through it, so it must not be

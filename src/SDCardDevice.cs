@@ -4,7 +4,6 @@ using System.Linq;
 using System.Management;
 using System.Timers;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Utilities;
 
 namespace ZALRELIN.Device.SDCard
 {

@@ -175,7 +175,7 @@ namespace ZALRELIN.Device.SDCard
                     return;
                 }
                 File_Type fileType = (File_Type)(string.IsNullOrEmpty(fileAttrs[1]) ? 0 : int.Parse(fileAttrs[1]));
-                if (fileType == File_Type.File_NONE)
+                if (fileType == File_Type.File_Unknown)
                 {
                     return;
                 }

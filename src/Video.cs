@@ -6,17 +6,15 @@ using Microsoft.Win32;
 
 using ZALRELIN.Common;
 using ZALRELIN.Device.Base;
-using ZALRELIN.VFS;
 using ZALRELIN.Tasks;
 using ZALRELIN.Conversion;
-using ZALRELIN.Media.Metadata;
 
 namespace ZALRELIN.Device.SDCard
 {
     /// <summary>
     /// One recovered video; its Id is the scan's download id string, not the record's numeric id.
     /// </summary>
-    class Video : DataItem<Video.VideoRecord>, IVideo
+    class Video : DataItem<Video.VideoRecord>, IVideo, IScanMedia
     {
         VideoFolder folder;
         private MediaAttributes attrs = MediaAttributes.None;
@@ -151,19 +149,18 @@ namespace ZALRELIN.Device.SDCard
         }
 
         /// <summary>
-        /// Only reads are served; while the scan reports success, it asks the fetch manager to
-        /// prioritise this file and polls every 500 ms until the file exists.
+        /// Only reads are served; until the download succeeds and the file exists, it asks the
+        /// fetch manager to prioritise this file and polls every 500 ms.
         /// </summary>
         public Stream Open(FileStreamAccess access, FileOptions options)
         {
             if (FileStreamAccess.Read == access)
             {
-                // The loop ends only when the file appears or the state leaves Success, so a file
-                // that never arrives blocks the caller.
-                while (this.DownloadLocalType == DownloadStateType.Success
-                       && this.downloadState != DownloadStateType.Failed)
+                // The loop ends only when the file arrives or the download fails, so a file that
+                // never arrives blocks the caller.
+                while (this.downloadState != DownloadStateType.Failed)
                 {
-                    if (File.Exists(this.Path))
+                    if (this.DownloadLocalType == DownloadStateType.Success && File.Exists(this.Path))
                         return File.OpenRead(this.Path);
                     folder.Owner.Device.FetchManager.AddPriorityFetchFile(this);
                     Thread.Sleep(500);

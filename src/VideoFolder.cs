@@ -2,9 +2,7 @@ using System.IO;
 
 using ZALRELIN.Device.Base;
 using ZALRELIN.Tasks;
-using ZALRELIN.VFS;
 using System.Drawing;
-using ZALRELIN.Tasks.Status;
 
 namespace ZALRELIN.Device.SDCard
 {

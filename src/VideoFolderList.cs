@@ -1,6 +1,5 @@
 using System;
 
-using ZALRELIN.VFS;
 using ZALRELIN.Device.Base;
 
 

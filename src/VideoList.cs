@@ -1,7 +1,6 @@
 using System.IO;
 
 using ZALRELIN.Device.Base;
-using ZALRELIN.VFS;
 using ZALRELIN.Conversion;
 
 namespace ZALRELIN.Device.SDCard

@@ -2,13 +2,9 @@ using System;
 using System.Diagnostics;
 
 using ZALRELIN.Common;
-using ZALRELIN.VFS;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.SDCard.Properties;
 using ZALRELIN.Tasks;
-using ZALRELIN.Tasks.Status;
 using ZALRELIN.Conversion;
-using ZALRELIN.Media.Metadata;
 
 namespace ZALRELIN.Device.SDCard
 {
@@ -16,7 +12,7 @@ namespace ZALRELIN.Device.SDCard
     /// Keeps recovered videos in one recovery folder; loading only marks the state, since items
     /// arrive through AddScanMedia.
     /// </summary>
-    class VideoManager : IVideoManager
+    class VideoManager : IVideoManager, ZALRELIN.Device.IVideoManager
     {
         private SDCardDevice device;
         private VideoFolderList folderList;

@@ -171,6 +171,7 @@ namespace ZALRELIN.Device.SDCard
         ScanFile_Video    = 2,
         ScanFile_Audio    = 4,
         ScanFile_Document = 8,
+        All = ScanFile_Photo | ScanFile_Video | ScanFile_Audio | ScanFile_Document,
     }
 
     /// <summary>
