@@ -197,10 +197,5 @@ namespace ZALRELIN.Tasks
         {
             get { return this.isCompleted; }
         }
-
-        public bool IsCancelled
-        {
-            get { return this.isCancelled; }
-        }
     }
 }

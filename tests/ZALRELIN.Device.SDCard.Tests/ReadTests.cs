@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -79,7 +80,7 @@ namespace ZALRELIN.Device.SDCard.Tests
         }
 
         [Fact]
-        public void OpenGivesTheBytesOfAVideoAndADocumentNotYetFetched()
+        public async Task OpenGivesTheBytesOfAVideoAndADocumentNotYetFetched()
         {
             IBaseMedia[] media = { this.scanned.Video, this.scanned.Document };
             string[] originals = { "Movies/clip.mp4", "Documents/notes.doc" };
@@ -92,8 +93,7 @@ namespace ZALRELIN.Device.SDCard.Tests
 
                 IBaseMedia file = media[i];
                 Task<Stream> open = Task.Run(() => file.Open(FileStreamAccess.Read, FileOptions.None));
-                Assert.True(open.Wait(30000));
-                using (Stream stream = open.Result)
+                using (Stream stream = await open.WaitAsync(TimeSpan.FromSeconds(30)))
                 using (MemoryStream data = new MemoryStream())
                 {
                     Assert.NotNull(stream);

@@ -43,7 +43,7 @@ namespace ZALRELIN.Device.SDCard.Tests
                 Assert.True(removed.TryTake(out gone, 10000));
                 Assert.Equal(card, gone);
                 Assert.Empty(SDCardDeviceManager.SDCards);
-                Assert.Equal(0, inserted.Count);
+                Assert.Empty(inserted);
             }
             finally
             {

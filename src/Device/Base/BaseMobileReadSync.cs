@@ -6,9 +6,5 @@ namespace ZALRELIN.Device.Base
     /// </summary>
     public abstract class BaseMobileReadSync : ReadSync
     {
-        public MobileSyncSupports SyncSupports
-        {
-            get { return MobileSyncSupports.Read; }
-        }
     }
 }
