@@ -29,7 +29,7 @@ namespace System.Management
         public ManagementObjectCollection GetInstances()
         {
             List<ManagementObject> items = new List<ManagementObject>();
-            string blockDirectory = ManagementObject.Setting(ManagementObject.BlockDirVariable, "/sys/block");
+            string blockDirectory = ManagementObject.BlockDirectory;
 
             if (this.className == ManagementObject.DiskDriveClass && Directory.Exists(blockDirectory))
             {

@@ -63,7 +63,7 @@ namespace System.Management
 
             if (this.className == DiskDriveClass && relatedClass == DiskPartitionClass)
             {
-                string diskPath = Path.Combine(Setting(BlockDirVariable, "/sys/block"), this.deviceName);
+                string diskPath = Path.Combine(BlockDirectory, this.deviceName);
                 if (Directory.Exists(diskPath))
                 {
                     foreach (string path in Directory.GetDirectories(diskPath))
@@ -108,7 +108,13 @@ namespace System.Management
         /// Returns the variable's value, or the Linux default when it is unset or empty. It is
         /// read on every query so that a test can change it between calls.
         /// </summary>
-        internal static string Setting(string variable, string fallback)
+        /// <summary>The block-device folder: /sys/block unless the setting moves it.</summary>
+        internal static string BlockDirectory
+        {
+            get { return Setting(BlockDirVariable, "/sys/block"); }
+        }
+
+        private static string Setting(string variable, string fallback)
         {
             string value = Environment.GetEnvironmentVariable(variable);
             return string.IsNullOrEmpty(value) ? fallback : value;

@@ -46,11 +46,6 @@ namespace ZALRELIN.Device.SDCard.Tests
         {
             get { return this.Device.AppDocumentManager.Apps.Single().Documents.Single(); }
         }
-
-        internal string CopyOf(IBaseMedia media)
-        {
-            return Path.Combine(this.Device.ScanSavePath, UnixPath.GetFileNameWithoutExtension(((IScanMedia)media).Id));
-        }
     }
 
     public class ReadTests : IClassFixture<ScannedCard>
@@ -86,7 +81,7 @@ namespace ZALRELIN.Device.SDCard.Tests
             string[] originals = { "Movies/clip.mp4", "Documents/notes.doc" };
             for (int i = 0; i < media.Length; i++)
             {
-                string copy = this.scanned.CopyOf(media[i]);
+                string copy = TestSupport.CopyOf(this.scanned.Device, media[i]);
                 Assert.True(TestSupport.WaitFor(() => File.Exists(copy)));
                 File.Delete(copy);
                 ((IScanMedia)media[i]).DownloadLocalType = DownloadStateType.None;
@@ -124,7 +119,7 @@ namespace ZALRELIN.Device.SDCard.Tests
         public void GetFailsWhenTheOriginalAndItsCopyAreBothGone()
         {
             IBaseMedia photo = this.scanned.Photo("b.jpg");
-            string copy = this.scanned.CopyOf(photo);
+            string copy = TestSupport.CopyOf(this.scanned.Device, photo);
             Assert.True(TestSupport.WaitFor(() => File.Exists(copy)));
             File.Delete(Path.Combine(this.scanned.Card, "DCIM", "b.jpg"));
             File.Delete(copy);

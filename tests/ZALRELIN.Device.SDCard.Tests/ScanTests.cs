@@ -52,7 +52,7 @@ namespace ZALRELIN.Device.SDCard.Tests
                 Assert.Equal(FileValidLevel.Good, found[i].FileValid);
                 Assert.False(found[i].IsDeleted);
 
-                string copy = Path.Combine(device.ScanSavePath, UnixPath.GetFileNameWithoutExtension(((IScanMedia)found[i]).Id));
+                string copy = TestSupport.CopyOf(device, found[i]);
                 Assert.True(TestSupport.WaitFor(() => File.Exists(copy) && new FileInfo(copy).Length == original.Length), copy);
                 Assert.Equal(original, File.ReadAllBytes(copy));
             }

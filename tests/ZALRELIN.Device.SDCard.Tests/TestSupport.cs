@@ -101,6 +101,15 @@ namespace ZALRELIN.Device.SDCard.Tests
         }
 
         /// <summary>
+        /// Where the engine puts its copy of a scanned file: the scan save path, named after the
+        /// file's id without its extension.
+        /// </summary>
+        public static string CopyOf(SDCardDevice device, IBaseMedia media)
+        {
+            return Path.Combine(device.ScanSavePath, UnixPath.GetFileNameWithoutExtension(((IScanMedia)media).Id));
+        }
+
+        /// <summary>
         /// Waits up to ten seconds for the condition.
         /// </summary>
         public static bool WaitFor(Func<bool> condition)
