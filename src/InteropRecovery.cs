@@ -263,6 +263,7 @@ namespace ZALRELIN.Device.SDCard
                 {
                     CleanScanDisk();
                     WSAndroidRecoveryLib.WsAndroidRL_UnInitRawRecovery(HWND);
+                    WsSdCardRecover.WSSDREC_UnInitRecovery(FactoryModeHandler);
                 }
                 catch (Exception e)
                 {
@@ -270,9 +271,10 @@ namespace ZALRELIN.Device.SDCard
                 }
                 finally
                 {
-                    // The handle is cleared even if uninit throws, so the next init always creates
-                    // a new one. FactoryModeHandler is not released here.
+                    // The handles are cleared even if uninit throws, so the next init always
+                    // creates new ones.
                     HWND = IntPtr.Zero;
+                    FactoryModeHandler = IntPtr.Zero;
                 }
             }
         }

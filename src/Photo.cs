@@ -366,7 +366,7 @@ namespace ZALRELIN.Device.SDCard
         {
             get
             {
-                return MediaType == MediaType.Video ? MediaCategoryType.JpgImage : MediaCategoryType.PngImage;
+                return MimeType == "image/jpeg" ? MediaCategoryType.JpgImage : MediaCategoryType.PngImage;
             }
         }
 

@@ -74,7 +74,7 @@ namespace ZALRELIN.Device.SDCard
                 }
                 // The event is raised while the folder-list lock is still held. The cast gives
                 // null if the item is not a Photo.
-                OnContentItemCommited(new DataItemCommitEventArgs(item as Photo, DataItemState.Deleted));
+                OnContentItemCommited(new DataItemCommitEventArgs(item as Photo, DataItemState.Added));
                 return item;
             }
         }

@@ -19,7 +19,7 @@ namespace ZALRELIN.Device.SDCard
         /// </summary>
         static SDCardDeviceManager()
         {
-            sdCards = GetSDCardList();
+            sdCards = GetSDCardList() ?? new List<string>();
 
             tmrCheck = new Timer(1000);
             tmrCheck.Elapsed += new ElapsedEventHandler(tmrCheck_Elapsed);
@@ -33,37 +33,48 @@ namespace ZALRELIN.Device.SDCard
         static void tmrCheck_Elapsed(object sender, ElapsedEventArgs e)
         {
             List<string> tmpSDCardList = GetSDCardList();
-
-            if (tmpSDCardList.Count != sdCards.Count)
+            // A failed WMI query gives null, and the tick is skipped instead of reporting the
+            // present cards as removed.
+            if (tmpSDCardList == null)
             {
-                if (tmpSDCardList.Count > sdCards.Count)
-                {
-                    foreach (string tmpSD in tmpSDCardList)
-                    {
-                        if (sdCards.IndexOf(tmpSD) == -1)
-                        {
-                            sdCards.Add(tmpSD);
+                return;
+            }
 
-                            if (SDCardInserted != null)
+            // Ticks can overlap when the query outlasts the interval, so one at a time changes
+            // the list.
+            lock (sdCards)
+            {
+                if (tmpSDCardList.Count != sdCards.Count)
+                {
+                    if (tmpSDCardList.Count > sdCards.Count)
+                    {
+                        foreach (string tmpSD in tmpSDCardList)
+                        {
+                            if (sdCards.IndexOf(tmpSD) == -1)
                             {
-                                SDCardInserted(tmpSD);
+                                sdCards.Add(tmpSD);
+
+                                if (SDCardInserted != null)
+                                {
+                                    SDCardInserted(tmpSD);
+                                }
                             }
                         }
                     }
-                }
-                else
-                {
-                    // Iterates over a copy so that removing from sdCards inside the loop does not
-                    // invalidate the enumerator.
-                    foreach (string tmpSD in sdCards.ToArray())
+                    else
                     {
-                        if (!tmpSDCardList.Contains(tmpSD))
+                        // Iterates over a copy so that removing from sdCards inside the loop does not
+                        // invalidate the enumerator.
+                        foreach (string tmpSD in sdCards.ToArray())
                         {
-                            sdCards.Remove(tmpSD);
-
-                            if (SDCardRemoved != null)
+                            if (!tmpSDCardList.Contains(tmpSD))
                             {
-                                SDCardRemoved(tmpSD);
+                                sdCards.Remove(tmpSD);
+
+                                if (SDCardRemoved != null)
+                                {
+                                    SDCardRemoved(tmpSD);
+                                }
                             }
                         }
                     }
@@ -104,9 +115,9 @@ namespace ZALRELIN.Device.SDCard
             }
             catch (Exception)
             {
-                // On a WMI failure, returns the drives collected so far, which can be an empty or
-                // partial list, instead of throwing.
-                return cards;
+                // On a WMI failure, returns null rather than the drives collected so far, which
+                // can be an empty or partial list.
+                return null;
             }
 
             return cards;

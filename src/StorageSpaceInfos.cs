@@ -89,10 +89,10 @@ namespace ZALRELIN.Device.SDCard
                     break;
                 curDir = curDir.Parent;
             }
-            // The loop only ends on null, so curDir is null here and this line throws when no
-            // drive matched; the fallback never produces a drive.
+            // When no drive matched, the loop has walked past the root, so the fallback takes the
+            // root of the folder it started from.
             if (driveInfo == null)
-                driveInfo = new System.IO.DriveInfo(curDir.Root.Name);
+                driveInfo = new System.IO.DriveInfo(dirInfo.Root.Name);
             return driveInfo;
         }
 

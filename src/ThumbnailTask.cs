@@ -80,10 +80,11 @@ namespace ZALRELIN.Device.SDCard
         protected override bool OnWork(object workUserState)
         {
             bool result = false;
-            // Waits until the file exists or the download reports Success. Each round sleeps 500
-            // ms, then re-queues a pre-fetch. There is no timeout. If the state is Success but the
-            // file is missing, the open below throws and the task returns false.
-            while (!File.Exists(filePath) && media.DownloadLocalType != DownloadStateType.Success)
+            // Waits until the file exists or the download reports Success or Failed. Each round
+            // sleeps 500 ms, then re-queues a pre-fetch. There is no timeout. If the file is
+            // missing after that, the open below throws and the task returns false.
+            while (!File.Exists(filePath) && media.DownloadLocalType != DownloadStateType.Success
+                   && media.DownloadLocalType != DownloadStateType.Failed)
             {
                 base.Sleep(500);
                 device.FetchManager.AddPerFetchFile(this.media);

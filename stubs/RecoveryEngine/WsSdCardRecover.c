@@ -55,3 +55,11 @@ EXPORT int WSSDREC_SetExtSdCardScanType(void *h, int type)
     r->ext_type = type;
     return WS_SUCCESS;
 }
+
+EXPORT int WSSDREC_UnInitRecovery(void *h)
+{
+    log_call("WSSDREC_UnInitRecovery");
+    if (!h) return WS_ERROR_INVALID_PARAM;
+    free(h);
+    return WS_SUCCESS;
+}

@@ -116,7 +116,7 @@ namespace ZALRELIN.Device.SDCard.Tests
         }
 
         [Fact]
-        public void GetFailsWhenTheOriginalAndItsCopyAreBothGone()
+        public async Task GetAndThumbnailFailWhenTheOriginalAndItsCopyAreBothGone()
         {
             IBaseMedia photo = this.scanned.Photo("b.jpg");
             string copy = TestSupport.CopyOf(this.scanned.Device, photo);
@@ -128,6 +128,9 @@ namespace ZALRELIN.Device.SDCard.Tests
             Assert.False(photo.Get(new MemoryConsumer(), (sender, e) => result = e.Result, null).WaitDone());
             Assert.Equal(SyncResult.Failed, result);
             Assert.Equal(DownloadStateType.Failed, ((IScanMedia)photo).DownloadLocalType);
+
+            Task<bool> thumbnail = Task.Run(() => ((IPhoto)photo).GetThumbnail(new MemoryConsumer(), new Size(40, 30), null, null).WaitDone());
+            Assert.False(await thumbnail.WaitAsync(TimeSpan.FromSeconds(10)));
         }
     }
 }

@@ -38,6 +38,8 @@ namespace ZALRELIN.Device.SDCard.Tests
             IAppDocumentItem app = Assert.Single(host.AppDocumentManager.Apps);
             IBaseMedia[] documents = app.Documents.ToArray();
             Assert.Equal(new[] { "a.png", "b.jpg" }, photos.Select(p => p.FileName).OrderBy(n => n));
+            Assert.Equal(new[] { MediaCategoryType.PngImage, MediaCategoryType.JpgImage },
+                         photos.OrderBy(p => p.FileName).Select(p => ((Photo)p).Category));
             Assert.Equal("song.mp3", Assert.Single(songs).FileName);
             Assert.Equal("clip.mp4", Assert.Single(videos).FileName);
             Assert.Equal("notes.doc", Assert.Single(documents).FileName);
@@ -76,6 +78,9 @@ namespace ZALRELIN.Device.SDCard.Tests
             Assert.Equal("WsAndroidRL_SetScanFileType_v2 type=15", recoveryLog.Last(l => l.Contains("SetScanFileType")));
             Assert.Equal("WSSDREC_SetFatSdCardScanType type=" + fatType, sdCardLog.Last(l => l.Contains("SetFatSdCardScanType")));
             Assert.Equal("WSSDREC_SetExtSdCardScanType type=" + extType, sdCardLog.Last(l => l.Contains("SetExtSdCardScanType")));
+            // Each earlier scan's session is released before the next is made: only the last one is live.
+            Assert.Equal(sdCardLog.Count(l => l.StartsWith("WSSDREC_InitRecovery")) - 1,
+                         sdCardLog.Count(l => l.StartsWith("WSSDREC_UnInitRecovery")));
         }
 
         [Fact]
