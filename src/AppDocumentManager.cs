@@ -386,9 +386,9 @@ namespace ZALRELIN.Device.SDCard
         /// </summary>
         public IScanMedia AddFile(ScanMedia media)
         {
-            AppDocumentFile media1 = new AppDocumentFile(this.owner, media);
-            this.Add(media1);
-            return media1;
+            AppDocumentFile file = new AppDocumentFile(this.owner, media);
+            this.Add(file);
+            return file;
         }
 
         public IAppDocumentFile AddFile(string fileName)

@@ -82,7 +82,7 @@ namespace ZALRELIN.Device.SDCard
         /// <summary>
         /// Used for the advanced scan: deep scan of everything on both FAT and Ext.
         /// </summary>
-        public static void FatExtSeniortScan()
+        public static void FatExtSeniorScan()
         {
             SetFATAndExtFileScanType(FatSdCardScanType.DeepScanAll, ExtSdCardScanType.DeepScanAll);
         }

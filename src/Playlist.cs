@@ -19,40 +19,40 @@ namespace ZALRELIN.Device.SDCard
         /// <summary>
         /// Set by the named constructor and by setNeedSave; cleared only by OnSaveWork.
         /// </summary>
-        private bool mBneedSave;
+        private bool needSave;
 
         /// <summary>
         /// 构造函数
         /// </summary>
-        /// <param name="ower">
+        /// <param name="owner">
         /// 创建它的播放列表列表
         /// </param>
-        public Playlist(Playlists ower)
+        public Playlist(Playlists owner)
         {
             // Unnamed playlist: no need-save flag, so saving it does not call AcceptChanges in
             // OnSaveWork.
-            parent = ower;
+            parent = owner;
             items = new PlaylistItems(this);
         }
 
         /// <summary>
         /// 构造函数
         /// </summary>
-        /// <param name="ower">
+        /// <param name="owner">
         /// 创建它的播放列表列表
         /// </param>
         /// <param name="name">
         /// 播放列表名
         /// </param>
-        public Playlist(Playlists ower, string name)
+        public Playlist(Playlists owner, string name)
         {
-            parent = ower;
+            parent = owner;
             items = new PlaylistItems(this);
             // The id stays null until assigned through Id, so Playlists.Find(null) matches it.
             Record.id = null;
             Record.name = name;
             // Marks the playlist so that the first Save commits it.
-            mBneedSave = true;
+            needSave = true;
         }
 
         /// <summary>
@@ -180,9 +180,9 @@ namespace ZALRELIN.Device.SDCard
         {
             // The flag is cleared before AcceptChanges, so a second save without new changes does
             // nothing here.
-            if (mBneedSave)
+            if (needSave)
             {
-                mBneedSave = false;
+                needSave = false;
                 base.AcceptChanges();
             }
             return true;
@@ -316,7 +316,7 @@ namespace ZALRELIN.Device.SDCard
         {
             get
             {
-                return mBneedSave;
+                return needSave;
             }
         }
 
@@ -327,7 +327,7 @@ namespace ZALRELIN.Device.SDCard
         {
             // Called by PlaylistItems when an item is added, so the next Save commits the
             // playlist.
-            mBneedSave = true;
+            needSave = true;
         }
 
 

@@ -57,7 +57,7 @@ namespace ZALRELIN.Device.SDCard
             }
             else if (device.ScanType == ScanRecoverType.SeniorScan)
             {
-                InteropRecovery.FatExtSeniortScan();
+                InteropRecovery.FatExtSeniorScan();
             }
 
             // HWND is set only when the depth setup above initialized the engine, so an unknown

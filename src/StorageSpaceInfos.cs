@@ -27,7 +27,7 @@ namespace ZALRELIN.Device.SDCard
                                         "ExternalCard");           
         }
 
-        private void OnMousetedChanged()
+        private void OnMountedChanged()
         {
             EventHandler handler = MountedChanged;
             if (handler != null)

@@ -95,28 +95,28 @@ namespace ZALRELIN.Device.SDCard
                 {
                     // Image.FromStream needs the stream to stay open while the image is used, so
                     // all the work stays inside the using block.
-                    Image thumImage = Image.FromStream(stream);
-                    Image.GetThumbnailImageAbort thumbnailCallack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                    Image imgae = null;
+                    Image image = Image.FromStream(stream);
+                    Image.GetThumbnailImageAbort thumbnailCallback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                    Image thumbnail = null;
                     try
                     {
                         // The requested width and height are used as given, so the aspect ratio is
                         // not kept. The output is always JPEG, whatever the source format.
-                        imgae = thumImage.GetThumbnailImage(resolution.Width, resolution.Height, thumbnailCallack, IntPtr.Zero);
+                        thumbnail = image.GetThumbnailImage(resolution.Width, resolution.Height, thumbnailCallback, IntPtr.Zero);
                         using (Stream s = storage.Create(FileOptions.SequentialScan))
                         {
-                            imgae.Save(s, ImageFormat.Jpeg);
-                            imgae.Dispose();
-                            thumImage.Dispose();
+                            thumbnail.Save(s, ImageFormat.Jpeg);
+                            thumbnail.Dispose();
+                            image.Dispose();
                             result = true;
                         }
                     }
                     catch (Exception)
                     {
                         // On any failure both images are released and result stays false.
-                        if (imgae != null)
-                            imgae.Dispose();
-                        thumImage.Dispose();
+                        if (thumbnail != null)
+                            thumbnail.Dispose();
+                        image.Dispose();
                     }
                 }
             }

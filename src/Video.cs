@@ -87,7 +87,7 @@ namespace ZALRELIN.Device.SDCard
 
         private void OnSaveCompleted(object sender, SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.Successfulled)
+            if (e.Result == SyncResult.Successful)
             {
                 // 保存成功，调用AcceptChanges，以后就不用向SD卡中上传数据了
                 this.AcceptChanges();
@@ -109,7 +109,7 @@ namespace ZALRELIN.Device.SDCard
 
         #endregion
 
-        #region IMobileWriteFile memebers
+        #region IMobileWriteFile members
         /// <summary>
         /// 上传视频
         /// </summary>
@@ -121,7 +121,7 @@ namespace ZALRELIN.Device.SDCard
             return null;
         }
         #endregion
-        #region IMobileThumbnailMedia memebers
+        #region IMobileThumbnailMedia members
         /// <summary>
         /// 获取略缩图
         /// </summary>

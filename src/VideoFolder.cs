@@ -107,7 +107,7 @@ namespace ZALRELIN.Device.SDCard
         }
         private void OnSaveCompleted(object sender, SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.Successfulled)
+            if (e.Result == SyncResult.Successful)
             {                
                 this.AcceptChanges();
             }

@@ -46,11 +46,11 @@ namespace ZALRELIN.Device.SDCard
         /// Returns the first folder with that category; later ones with the same category are never
         /// returned.
         /// </summary>
-        public VideoFolder Find(MediaFolderCategory id)
+        public VideoFolder Find(MediaFolderCategory category)
         {
             foreach (VideoFolder folder in this)
             {
-                if (folder.Category == id)
+                if (folder.Category == category)
                     return folder;
             }
             return null;

@@ -17,7 +17,7 @@ namespace ZALRELIN.Device.SDCard
             this.folder = folder;
         }
 
-        #region IMobileScanVideo memebers
+        #region IMobileScanVideo members
         public IScanMedia Add(ScanMedia media)
         {
              Video video = new Video(folder);

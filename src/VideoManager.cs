@@ -72,9 +72,9 @@ namespace ZALRELIN.Device.SDCard
                 int count = 0;
                 // Counts across all folders without taking a lock, so the total can be stale while
                 // scans add items.
-                foreach (VideoFolder video in this.folderList)
+                foreach (VideoFolder folder in this.folderList)
                 {
-                    count += video.Items.Count;
+                    count += folder.Items.Count;
                 }
                 Trace.WriteLine(string.Format("VideoCount = {0}", count));
                 return count;
@@ -221,19 +221,19 @@ namespace ZALRELIN.Device.SDCard
         /// <param name="userState"></param>
         protected bool OnLoadWork(AsyncTask task, object userState)
         {
-            bool b = false;
+            bool isLoaded = false;
 
             lock (this.syncRoot)
             {
                 if (this.syncState == SyncState.Loaded)
-                    b = true;
+                    isLoaded = true;
                 else
                     this.syncState = SyncState.Loading;
                 // This overwrites the branch above, so the work always reports success and the
                 // Failed branch cannot run.
-                b = true;
+                isLoaded = true;
 
-                if (b)
+                if (isLoaded)
                     this.syncState = SyncState.Loaded;
                 else
                     this.syncState = SyncState.Failed;
@@ -243,7 +243,7 @@ namespace ZALRELIN.Device.SDCard
                 this.syncVersion++;                
             }
 
-            return b;
+            return isLoaded;
         }
 
         /// <summary>

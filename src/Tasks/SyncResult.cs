@@ -3,7 +3,7 @@ using System;
 namespace ZALRELIN.Tasks
 {
     /// <summary>
-    /// How a task ended. The callers read success under three names, which are one state.
+    /// How a task ended. The callers read success under two names, which are one state.
     /// </summary>
     public enum SyncResult
     {
@@ -11,7 +11,6 @@ namespace ZALRELIN.Tasks
         Failed,
         Cancelled,
         Successful = Ok,
-        Successfulled = Ok,
     }
 
     /// <summary>
