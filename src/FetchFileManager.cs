@@ -21,18 +21,18 @@ namespace ZALRELIN.Device.SDCard
         /// 32 MB: files below this size are fetched while the scan runs, files at or above it are
         /// held until StartAllFetch.
         /// </summary>
-        private const int FileSize = 1024 * 1024 * 32;
+        private const int LargeFileSize = 1024 * 1024 * 32;
 
-        private Dictionary<string, IScanMedia> perLargeFileIDDict;
-        private Dictionary<string, IScanMedia> perSmallFileIDDict;
+        private Dictionary<string, IScanMedia> preLargeFileIDDict;
+        private Dictionary<string, IScanMedia> preSmallFileIDDict;
         private Dictionary<string, IScanMedia> priorityFileIDDict;
         private bool isPriority;
 
         public FetchFileManager(SDCardDevice device)
         {
             this.device = device;
-            this.perLargeFileIDDict = new Dictionary<string, IScanMedia>();
-            this.perSmallFileIDDict = new Dictionary<string,IScanMedia>();
+            this.preLargeFileIDDict = new Dictionary<string, IScanMedia>();
+            this.preSmallFileIDDict = new Dictionary<string,IScanMedia>();
             this.priorityFileIDDict = new Dictionary<string, IScanMedia>();
         }
 
@@ -40,7 +40,7 @@ namespace ZALRELIN.Device.SDCard
         /// Called for each file the scan reports. Once a priority fetch has started, new files are
         /// ignored until every priority file has completed or failed.
         /// </summary>
-        public void AddPerFetchFile(IScanMedia media)
+        public void AddPreFetchFile(IScanMedia media)
         {
             // The fetch delegate is stored in a field so the garbage collector does not collect it
             // while native code still holds it.
@@ -52,20 +52,20 @@ namespace ZALRELIN.Device.SDCard
 
             if (!this.isPriority)
             {
-                if (media.Size < FileSize)
+                if (media.Size < LargeFileSize)
                 {
                     // The id key keeps a file that is reported twice from being fetched twice.
-                    if (!this.perSmallFileIDDict.ContainsKey(media.Id))
+                    if (!this.preSmallFileIDDict.ContainsKey(media.Id))
                     {
-                        this.perSmallFileIDDict.Add(media.Id, media);
+                        this.preSmallFileIDDict.Add(media.Id, media);
                         InteropRecovery.FetchFileById(media.Id);
                     }
                 }
                 else
                 {
-                    if (!this.perLargeFileIDDict.ContainsKey(media.Id))
+                    if (!this.preLargeFileIDDict.ContainsKey(media.Id))
                     {
-                        this.perLargeFileIDDict.Add(media.Id, media);
+                        this.preLargeFileIDDict.Add(media.Id, media);
                     }
                 }
             }
@@ -73,13 +73,13 @@ namespace ZALRELIN.Device.SDCard
 
         /// <summary>
         /// Queues every held large file that has not already been fetched, smallest first, because
-        /// DescendingComparer sorts by ascending size.
+        /// AscendingSizeComparer sorts by ascending size.
         /// </summary>
         public void StartAllFetch()
         {
-            List<IScanMedia> list = new List<IScanMedia>(perLargeFileIDDict.Values);
+            List<IScanMedia> list = new List<IScanMedia>(preLargeFileIDDict.Values);
 
-            list.Sort(new DescendingComparer());
+            list.Sort(new AscendingSizeComparer());
              
             foreach (IScanMedia media in list)
             {
@@ -101,8 +101,8 @@ namespace ZALRELIN.Device.SDCard
             {
                 this.isPriority = true;
                 InteropRecovery.StopScan();
-                this.perSmallFileIDDict.Clear();
-                this.perLargeFileIDDict.Clear();
+                this.preSmallFileIDDict.Clear();
+                this.preLargeFileIDDict.Clear();
             }
 
             // A file that is already waiting is not queued again, so ReadFileTask can call this
@@ -143,13 +143,13 @@ namespace ZALRELIN.Device.SDCard
                 Trace.WriteLine(string.Format("SDCard get file {0} complete", fileData));
 
                 IScanMedia media = null;
-                if (this.perLargeFileIDDict.ContainsKey(fileData))
+                if (this.preLargeFileIDDict.ContainsKey(fileData))
                 {
-                    media = this.perLargeFileIDDict[fileData];
+                    media = this.preLargeFileIDDict[fileData];
                 }
-                else if (this.perSmallFileIDDict.ContainsKey(fileData))
+                else if (this.preSmallFileIDDict.ContainsKey(fileData))
                 {
-                    media = this.perSmallFileIDDict[fileData];
+                    media = this.preSmallFileIDDict[fileData];
                 }
 
                 if (this.priorityFileIDDict.ContainsKey(fileData))
@@ -197,7 +197,7 @@ namespace ZALRELIN.Device.SDCard
             }
         }
 
-        class DescendingComparer : IComparer<IScanMedia>
+        class AscendingSizeComparer : IComparer<IScanMedia>
         {
             //From small to long
             public int Compare(IScanMedia x, IScanMedia y)

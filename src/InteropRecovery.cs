@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.SDCard
     /// </summary>
     internal static class InteropRecovery
     {
-        public static IntPtr HWND = IntPtr.Zero;
+        public static IntPtr Handle = IntPtr.Zero;
         public static OPE_CALLBACK scanCallBack;
         public static OPE_CALLBACK fetchCallBack;
         private static object lockhandle = new object();
@@ -20,7 +20,7 @@ namespace ZALRELIN.Device.SDCard
         /// scan.
         /// </summary>
         private static OPE_CALLBACK opeCallBack;
-        private static IntPtr FactoryModeHandler = IntPtr.Zero;
+        private static IntPtr FactoryModeHandle = IntPtr.Zero;
 
         private static bool isInit = false;
 
@@ -57,7 +57,7 @@ namespace ZALRELIN.Device.SDCard
         public static bool Uninit()
         {
             bool rtn = false;
-            if (IntPtr.Zero != HWND)
+            if (IntPtr.Zero != Handle)
             {
                 rtn = true;
             }
@@ -96,22 +96,22 @@ namespace ZALRELIN.Device.SDCard
                 Directory.CreateDirectory(tempPath);
             }
 
-            if (IntPtr.Zero != HWND)
+            if (IntPtr.Zero != Handle)
             {
                 // A failure to set the file type is only logged, and the scan continues.
-                int setFileTypeResult = WSAndroidRecoveryLib.WsAndroidRL_SetScanFileType(HWND, (UInt32)fileType);
+                int setFileTypeResult = WSAndroidRecoveryLib.WsAndroidRL_SetScanFileType(Handle, (UInt32)fileType);
                 if (setFileTypeResult != 0)
                 {
                     Trace.WriteLine("[InteropRecovery] - StartScan WsAndroidRL_SetScanFileType fail:" + setFileTypeResult);
                 }
 
 
-                int result = WSAndroidRecoveryLib.WsAndroidRL_SetScanTempPath(HWND, tempPath);
+                int result = WSAndroidRecoveryLib.WsAndroidRL_SetScanTempPath(Handle, tempPath);
                 if (result == 0)
                 {
-                    WSAndroidRecoveryLib.SetMobileStatus(HWND, MobileStatus.Normal);
+                    WSAndroidRecoveryLib.SetMobileStatus(Handle, MobileStatus.Normal);
                     opeCallBack = new OPE_CALLBACK(OpeCallBack);
-                    result = WSAndroidRecoveryLib.WsAndroidRL_ScanSDDisk(HWND, driveName, opeCallBack);
+                    result = WSAndroidRecoveryLib.WsAndroidRL_ScanSDDisk(Handle, driveName, opeCallBack);
                     if (result == 0)
                     {
                         return true;
@@ -135,10 +135,10 @@ namespace ZALRELIN.Device.SDCard
         /// </summary>
         public static void StopScan()
         {
-            if (IntPtr.Zero != HWND)
+            if (IntPtr.Zero != Handle)
             {
-                WSAndroidRecoveryLib.WsAndroidRL_StopScanDisk(HWND);
-                WSAndroidRecoveryLib.WsAndroidRL_ClearTransferQueue(HWND);
+                WSAndroidRecoveryLib.WsAndroidRL_StopScanDisk(Handle);
+                WSAndroidRecoveryLib.WsAndroidRL_ClearTransferQueue(Handle);
                 System.Threading.Thread.Sleep(1500);
             }
         }
@@ -169,9 +169,9 @@ namespace ZALRELIN.Device.SDCard
 
         public static bool FetchFileById(string fileId)
         {
-            if (IntPtr.Zero != HWND)
+            if (IntPtr.Zero != Handle)
             {
-                int hr = WSAndroidRecoveryLib.WsAndroidRL_GetFileByFileID(HWND, fileId);
+                int hr = WSAndroidRecoveryLib.WsAndroidRL_GetFileByFileID(Handle, fileId);
                 if (hr == 0)
                 {
                     return true;
@@ -195,9 +195,9 @@ namespace ZALRELIN.Device.SDCard
         private static bool SetFatSdCardScanType(FatSdCardScanType type)
         {
             Trace.WriteLine(string.Format("Begin SetFatSdCardScanType type {0}, value={1}", type, (int)type));
-            int ret = WSAndroidRecoveryLib.WsAndroidRL_SetFatSdCardScanType(HWND, type);
+            int ret = WSAndroidRecoveryLib.WsAndroidRL_SetFatSdCardScanType(Handle, type);
             // The second library's return value is included in the result but not logged.
-            int ret2 = WsSdCardRecover.WSSDREC_SetFatSdCardScanType(FactoryModeHandler, type);
+            int ret2 = WsSdCardRecover.WSSDREC_SetFatSdCardScanType(FactoryModeHandle, type);
             Trace.WriteLine(string.Format("End SetFatSdCardScanType ret={0}", ret));
             return ret == 0 && ret2 == 0;
         }
@@ -205,8 +205,8 @@ namespace ZALRELIN.Device.SDCard
         private static bool SetExtSdCardScanType(ExtSdCardScanType type)
         {
             Trace.WriteLine(string.Format("Begin SetExtSdCardScanType type {0}, value={1}", type, (int)type));
-            int ret = WSAndroidRecoveryLib.WsAndroidRL_SetExtSdCardScanType(HWND, type);
-            int ret2 = WsSdCardRecover.WSSDREC_SetExtSdCardScanType(FactoryModeHandler, type);
+            int ret = WSAndroidRecoveryLib.WsAndroidRL_SetExtSdCardScanType(Handle, type);
+            int ret2 = WsSdCardRecover.WSSDREC_SetExtSdCardScanType(FactoryModeHandle, type);
             Trace.WriteLine(string.Format("End SetExtSdCardScanType ret={0}", ret));
             return ret == 0 && ret2 == 0;
         }
@@ -215,9 +215,9 @@ namespace ZALRELIN.Device.SDCard
         {
 
             Trace.WriteLine("___Begin CleanScanDisk");
-            if (IntPtr.Zero != HWND)
+            if (IntPtr.Zero != Handle)
             {
-                WSAndroidRecoveryLib.WsAndroidRL_CleanScanDisk(HWND);
+                WSAndroidRecoveryLib.WsAndroidRL_CleanScanDisk(Handle);
             }
             Trace.WriteLine("___End CleanScanDisk");
         }
@@ -230,17 +230,17 @@ namespace ZALRELIN.Device.SDCard
         {
             lock (lockhandle)
             {
-                if (IntPtr.Zero != HWND)
+                if (IntPtr.Zero != Handle)
                 {
                     return true;
                 }
 
                 try
                 {
-                    HWND = WSAndroidRecoveryLib.WsAndroidRL_InitRawRecovery("");
-                    FactoryModeHandler = WsSdCardRecover.WSSDREC_InitRecovery(1);
+                    Handle = WSAndroidRecoveryLib.WsAndroidRL_InitRawRecovery("");
+                    FactoryModeHandle = WsSdCardRecover.WSSDREC_InitRecovery(1);
 
-                    return HWND != IntPtr.Zero;
+                    return Handle != IntPtr.Zero;
                 }
                 catch (Exception e)
                 {
@@ -254,7 +254,7 @@ namespace ZALRELIN.Device.SDCard
         {
             lock (lockhandle)
             {
-                if (IntPtr.Zero == HWND)
+                if (IntPtr.Zero == Handle)
                 {
                     return;
                 }
@@ -262,8 +262,8 @@ namespace ZALRELIN.Device.SDCard
                 try
                 {
                     CleanScanDisk();
-                    WSAndroidRecoveryLib.WsAndroidRL_UnInitRawRecovery(HWND);
-                    WsSdCardRecover.WSSDREC_UnInitRecovery(FactoryModeHandler);
+                    WSAndroidRecoveryLib.WsAndroidRL_UnInitRawRecovery(Handle);
+                    WsSdCardRecover.WSSDREC_UnInitRecovery(FactoryModeHandle);
                 }
                 catch (Exception e)
                 {
@@ -273,8 +273,8 @@ namespace ZALRELIN.Device.SDCard
                 {
                     // The handles are cleared even if uninit throws, so the next init always
                     // creates new ones.
-                    HWND = IntPtr.Zero;
-                    FactoryModeHandler = IntPtr.Zero;
+                    Handle = IntPtr.Zero;
+                    FactoryModeHandle = IntPtr.Zero;
                 }
             }
         }

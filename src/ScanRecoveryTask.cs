@@ -60,9 +60,9 @@ namespace ZALRELIN.Device.SDCard
                 InteropRecovery.FatExtSeniorScan();
             }
 
-            // HWND is set only when the depth setup above initialized the engine, so an unknown
+            // Handle is set only when the depth setup above initialized the engine, so an unknown
             // ScanType skips the scan and returns false.
-            if (IntPtr.Zero != InteropRecovery.HWND)
+            if (IntPtr.Zero != InteropRecovery.Handle)
             {
                 opeCallBack = new OPE_CALLBACK(OpeCallBack);
                 InteropRecovery.scanCallBack = opeCallBack;
@@ -241,7 +241,7 @@ namespace ZALRELIN.Device.SDCard
             // Only files that a type manager accepted are queued for fetching.
             if (media != null)
             {
-                device.FetchManager.AddPerFetchFile(media);
+                device.FetchManager.AddPreFetchFile(media);
             }
         }
 

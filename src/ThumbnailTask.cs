@@ -87,7 +87,7 @@ namespace ZALRELIN.Device.SDCard
                    && media.DownloadLocalType != DownloadStateType.Failed)
             {
                 base.Sleep(500);
-                device.FetchManager.AddPerFetchFile(this.media);
+                device.FetchManager.AddPreFetchFile(this.media);
             }
             try
             {
