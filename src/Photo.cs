@@ -398,9 +398,7 @@ namespace ZALRELIN.Device.SDCard
             get
             {
                 // Always 0 x 0; the width and height are not read from the file.
-                long x = 0;
-                ulong y = 0;
-                return new Size((int)x, (int)y);
+                return new Size(0, 0);
             }
         }
 

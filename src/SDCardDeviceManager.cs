@@ -136,7 +136,7 @@ namespace ZALRELIN.Device.SDCard
             dev.ScanType = scanType;
 
             if (curSDCardDevice != null) { curSDCardDevice.Dispose(); }
-            curSDCardDevice = dev as SDCardDevice;
+            curSDCardDevice = dev;
             return dev;
         }
 

@@ -145,7 +145,7 @@ namespace ZALRELIN.Device.SDCard
         public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
         {
             return new ReadFileTask(this, folder.Owner.Device, this.Path,
-                                    storage, completed, userState); ;
+                                    storage, completed, userState);
         }
 
         /// <summary>
@@ -181,10 +181,7 @@ namespace ZALRELIN.Device.SDCard
         {
             get 
             {
-                long height = 0;
-                ulong width = 0;
-
-                return new Size((int)height, (int)width);
+                return new Size(0, 0);
             }
         }
 
