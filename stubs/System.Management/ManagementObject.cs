@@ -104,16 +104,16 @@ namespace System.Management
             return new ManagementObject(DiskDriveClass, name, values);
         }
 
-        /// <summary>
-        /// Returns the variable's value, or the Linux default when it is unset or empty. It is
-        /// read on every query so that a test can change it between calls.
-        /// </summary>
         /// <summary>The block-device folder: /sys/block unless the setting moves it.</summary>
         internal static string BlockDirectory
         {
             get { return Setting(BlockDirVariable, "/sys/block"); }
         }
 
+        /// <summary>
+        /// Returns the variable's value, or the Linux default when it is unset or empty. It is
+        /// read on every query so that a test can change it between calls.
+        /// </summary>
         private static string Setting(string variable, string fallback)
         {
             string value = Environment.GetEnvironmentVariable(variable);
