@@ -33,16 +33,16 @@ namespace ZALRELIN.Device.SDCard
             if (!isInit)
             {
                 isInit = true;
-                string curPath = Path.Combine(BaseConfig.MyAppDataPath, "SDCardlog");
-                if (!Directory.Exists(curPath))
+                string logFolder = Path.Combine(BaseConfig.MyAppDataPath, "SDCardlog");
+                if (!Directory.Exists(logFolder))
                 {
-                    Directory.CreateDirectory(curPath);
+                    Directory.CreateDirectory(logFolder);
                 }
 
                 try
                 {
-                    WSAndroidRecoveryLib.WsAndroidRL_SetLogFilePathW(curPath);
-                    WsSdCardRecover.WSSDREC_SetLogFilePath(Path.Combine(curPath, "WsSdCardRecover.log"));
+                    WSAndroidRecoveryLib.WsAndroidRL_SetLogFilePathW(logFolder);
+                    WsSdCardRecover.WSSDREC_SetLogFilePath(Path.Combine(logFolder, "WsSdCardRecover.log"));
                 }
                 catch (Exception ex)
                 {
